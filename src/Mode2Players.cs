@@ -1,0 +1,15 @@
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Image = UnityEngine.UI.Image;
+
+public enum Mode2Players
+{
+    /// <summary>
+    /// AutoRotation is 0, so it is the enum's default value.
+    /// </summary>
+    AutoRotation = 0,
+    ReversePieces,
+    Normal
+}

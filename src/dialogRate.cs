@@ -1,0 +1,72 @@
+using UnityEngine;
+using System.Collections.Generic;
+using UnityEngine.UI;
+
+public class dialogRate : MonoBehaviour {
+    List<int> list;
+
+    public UICamera mycam;
+
+    void OnEnable()
+    {
+        Piece.touch_enabled = false;
+        //Undo all mouse events
+        Debug.Log ("enable");
+        list = new List<int> ();
+
+        // Kept so OnDisable walks the same cameras in the same order.
+        cameras = Camera.allCameras;
+
+        foreach (Camera cam in cameras) {
+            UICamera obj = cam.gameObject.GetComponent<UICamera> ();
+            if (obj == null) {
+                continue;
+            }
+            if (obj == mycam) {
+                continue;
+            }
+            list.Add ((int)obj.eventReceiverMask);
+            // A zero mask stops this camera delivering events until OnDisable restores it.
+            obj.eventReceiverMask = 0;
+        }
+    }
+
+    void OnDisable()
+    {
+        Piece.touch_enabled = true;
+        //Redo mouse events
+        Debug.Log ("disable");
+        int i = 0;
+        foreach (Camera cam in cameras)
+            {
+                if (!cam) {
+                    continue;
+                }
+                UICamera obj = cam.gameObject.GetComponent<UICamera>();
+                if(obj == null)
+                {
+                    continue;
+                }
+                if (obj == mycam) {
+                    continue;
+                }
+                // Masks come back in the order OnEnable saved them, so these skip checks must
+                // match OnEnable's or indexes fall out of step.
+                obj.eventReceiverMask = list [i++];
+            }
+    }
+
+    private void rate()
+    {
+        Application.OpenURL ("https://play.google.com/store/apps/details?id="+PluginScript.Instance.getPName());
+        gameObject.SetActive (false);
+    }
+
+    public void hide()
+    {
+        gameObject.SetActive (false);
+    }
+
+	public Camera[] cameras;
+
+}
