@@ -162,10 +162,9 @@ public class ChessRules : MonoBehaviour, Metrics {
 			ret.piecesColors [x] = new Piece.Color[8];
 			ret.piecesKinds [x] = new Piece.Kind[8];
 			for (int y=0; y<8; y++) {
-				// An empty square is saved as a black pawn. Nothing in the saved arrays tells an
-				// empty square from a real black pawn.
-				ret.piecesColors [x][y] = (dataBoard[x][y] == null) ? Piece.Color.Black : dataBoard[x][y].color;
-				ret.piecesKinds [x][y] = (dataBoard[x][y] == null) ? Piece.Kind.Pion : dataBoard[x][y].kind;
+				// An empty square is saved as colour 0 and Kind.Empty, which the previews skip.
+				ret.piecesColors [x][y] = (dataBoard[x][y] == null) ? (Piece.Color)0 : dataBoard[x][y].color;
+				ret.piecesKinds [x][y] = (dataBoard[x][y] == null) ? Piece.Kind.Empty : dataBoard[x][y].kind;
 			}
 		}
 		ret.moves = history;
@@ -412,7 +411,7 @@ public class ChessRules : MonoBehaviour, Metrics {
 			pc.transform.parent = null;
 			GameObject.Destroy (pc.gameObject);
 		}
-		if (m.promotion != Piece.Kind.Pion) {
+		if (m.promotion != Piece.Kind.Empty) {
 			piece.kind = Piece.Kind.Pion;
 			piece.resetBitmap ();
 			piece.place ();
@@ -454,7 +453,7 @@ public class ChessRules : MonoBehaviour, Metrics {
 		// that is now to move.
 		WhiteToPlay = !WhiteToPlay;
 		reset ();
-		if (mode2players == Mode2Players.OneScreen) {
+		if (mode2players == Mode2Players.AutoRotation) {
 			addonRotation += addonRotationBase * (WhiteToPlay? 1 : -1);
 			startAnim = Time.time;
 			rotated = 0;
@@ -560,7 +559,7 @@ public class ChessRules : MonoBehaviour, Metrics {
         int vnewMode = int.Parse (snewMode);
         Mode2Players nnewMode = (Mode2Players)vnewMode;
         mode2players = nnewMode;
-        if (nnewMode== Mode2Players.OneScreen) {
+        if (nnewMode== Mode2Players.AutoRotation) {
             if (!AIPlayBlack && !AIPlayWhite) {
                 baseRotation = 0;
                 addonRotationBase = 180;
@@ -713,7 +712,7 @@ public class ChessRules : MonoBehaviour, Metrics {
 			// records each move through add_history.
 			foreach (var m in savedGame.moves) {
 				dataBoard [m.fromX] [m.fromY].tryMove (m.toX, m.toY);
-				if (m.promotion != Piece.Kind.Pion) {
+				if (m.promotion != Piece.Kind.Empty) {
 					onPromotion (m.promotion);
 				}
 			}
@@ -747,8 +746,8 @@ public class ChessRules : MonoBehaviour, Metrics {
 			}
 		}
 		// A non-zero last_game means an unfinished game exists from the move-by-move autosave. It
-		// is replayed on top of whatever was loaded above.
-		if (PlayerPrefs.GetInt ("last_game") != 0) {
+		// is replayed only when no saved game was loaded above, whose replay has just written it.
+		if (savedGame == null && PlayerPrefs.GetInt ("last_game") != 0) {
 			continue_last_game ();
 		}
 		if (AIPlayWhite && WhiteToPlay) {
@@ -1199,7 +1198,7 @@ public class ChessRules : MonoBehaviour, Metrics {
 				playerBlack.ToPlay ();
 				playerWhite.OtherToPlay ();
 			}
-			if (mode2players == Mode2Players.OneScreen) {
+			if (mode2players == Mode2Players.AutoRotation) {
 				addonRotation += addonRotationBase * (WhiteToPlay?1:-1);
 				startAnim = Time.time;
 				rotated = 0;

@@ -209,6 +209,7 @@ public class Piece : MonoBehaviour
 	
 	[Serializable] public enum Kind
 	{
+		Empty = 0,
 		Pion = 1,
 		Reine = 2,
 		Cavalier = 3,

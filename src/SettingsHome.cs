@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class SettingsHome : SettingsScript
+{
+    public GameObject loadGame;
+}

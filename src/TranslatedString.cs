@@ -1,0 +1,10 @@
+[System.Serializable]
+public class TranslatedString
+{
+    public string key;
+
+    public string str
+    {
+        get { return TextManager.translate[key]; }
+    }
+}
