@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using UnityEngine;
 
 // The start: `dotnet run --project host [prefs-file]`, then one command a line on standard input.
 public static class Program
@@ -12,5 +13,6 @@ public static class Program
         string line;
         while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
             Console.WriteLine(host.Run(line));
+        PlayerPrefs.Save(); // the engine writes the prefs when the app quits
     }
 }

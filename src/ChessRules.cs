@@ -521,6 +521,8 @@ public class ChessRules : MonoBehaviour, Metrics {
 	}
 
 	public void OnNewGame() {
+		// A new game drops the autosave, or checksavedGame would replay this game again.
+		PlayerPrefs.SetInt ("last_game", 0);
 		LoadSceneScript.LoadLevel("ingame");
 	}
 
