@@ -122,6 +122,19 @@ public class GameTests
         BlackReplied(h, h.Run("wait 2"));
     }
 
+    // Black's only legal moves are the a-pawn's promotions: the computer's choice needs no tap.
+    [Fact]
+    public void ComputerPromotes()
+    {
+        var h = One(6);
+        Setup(h, "Kf7", "Pg6", "Pc2", "kh8", "pa2");
+        h.Run("drag c2 c3");
+        var s = h.Run("wait 2");
+        Assert.True(Rules(h).WhiteToPlay);
+        Assert.Contains(At(s, "a1"), "qrbn");
+        Assert.DoesNotContain("[promotion", s);
+    }
+
     // Off a phone at difficulty 3 the computer plays a random legal move after 5 s.
     [Fact]
     public void RandomMoveOffPhone()
@@ -150,7 +163,10 @@ public class GameTests
         h.Run("drag f2 f3");
         h.Run("drag e7 e5");
         h.Run("drag g2 g4");
-        Assert.Contains("[goodJob] \"Blacks Wins !\"", h.Run("drag d8 h4"));
+        string s = null;
+        var printed = Play.Printed(() => s = h.Run("drag d8 h4"));
+        Assert.Contains("[goodJob] \"Blacks Wins !\"", s);
+        Assert.Contains("Common.track /EndGame/twoplayers/blacks_wins", printed);
     }
 
     [Fact]

@@ -79,6 +79,7 @@ public class HomeTests
     {
         var host = Play.Start();
         Assert.Contains("[back] \"Quit?\" Yes No", host.Run("key escape"));
+        Assert.DoesNotContain("[settingsOnePlayer]", host.Run("tap OnePlayer"));
         Assert.DoesNotContain("[back]", host.Run("tap No"));
         host.Run("key escape");
         Assert.Contains("Application.Quit", Play.Printed(() => host.Run("tap Yes")));
