@@ -106,9 +106,6 @@ namespace UnityEngine
     {
         public static string Root { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
 
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
-        public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
-
         // A TextAsset from the first file Root/<path>.*; null when there is none.
         public static Object Load(string path, Type systemTypeInstance)
         {
@@ -158,9 +155,6 @@ namespace UnityEngine
         public static void SetInt(string key, int value) { values[key] = value; }
         public static void SetFloat(string key, float value) { values[key] = value; }
         public static void SetString(string key, string value) { values[key] = value; }
-        public static bool HasKey(string key) { return values.ContainsKey(key); }
-        public static void DeleteKey(string key) { values.Remove(key); }
-        public static void DeleteAll() { values.Clear(); }
 
         static string Escape(string s) { return s.Replace("\\", "\\\\").Replace("\t", "\\t").Replace("\n", "\\n").Replace("\r", "\\r"); }
 

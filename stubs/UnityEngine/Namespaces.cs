@@ -11,8 +11,5 @@ namespace UnityEngine.Events
 
 namespace UnityEngine.SceneManagement
 {
-    public static class SceneManager
-    {
-        public static void LoadScene(string sceneName) { Application.LoadLevel(sceneName); }
-    }
+    public static class SceneManager { }
 }

@@ -60,7 +60,6 @@ namespace UnityEngine
             set { localRotation = ReferenceEquals(parentT, null) ? value : Quaternion.Inverse(parentT.rotation) * value; }
         }
 
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
         public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
 
         public void Rotate(Vector3 eulers) { localRotation = Quaternion.Normalize(localRotation * Quaternion.Euler(eulers)); }
