@@ -99,7 +99,7 @@ public static class Printer
             if (r.highlight != null)
                 sb.AppendLine("marks:" + string.Concat(r.highlight.SelectMany(c => c).Where(s => s != null && s.enabled).Select(s => " " + Square(s.GetComponent<grille>().x, s.GetComponent<grille>().y) + " " + s.spriteName)));
             foreach (var pl in new[] { r.player1, r.player2 })
-                sb.AppendLine(pl.gameObject.name + " " + Text(pl.name) + " " + Text(pl.label) + " " + pl.sprite.spriteName + " captured:" +
+                sb.AppendLine(pl.gameObject.name + " " + Text(pl.name) + (pl.label.enabled ? " " + Text(pl.label) : "") + " " + pl.sprite.spriteName + " captured:" +
                     string.Concat(All<UISprite>().Where(s => s.enabled && s.transform.parent == pl.stack.transform).Select(s => " " + s.spriteName)));
         }
         foreach (var m in All<movsListScript>())

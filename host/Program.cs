@@ -11,7 +11,7 @@ public static class Program
         var host = new Host(prefs);
         Console.WriteLine(Printer.Print());
         string line;
-        while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
+        while (!Application.quitRequested && (line = Console.ReadLine()) != null && line.Trim() != "quit")
             Console.WriteLine(host.Run(line));
         PlayerPrefs.Save(); // the engine writes the prefs when the app quits
     }

@@ -472,7 +472,7 @@ public static class Scenes
         ls.barre = Panel("barre", c, false);
         Button(ls.barre, "Load", l, "OnLoadGame");
         Button(ls.barre, "Delete", l, "OnErase");
-        Button(ls.barre, "Home", l, "gotoHome");
+        Button(Panel("savedGames", c, true), "Home", l, "gotoHome");
 
         UICamera dcam;
         ls.delgame = Dialog("delgame", 1, out dcam);

@@ -1397,6 +1397,9 @@ public class ChessRules : MonoBehaviour, Metrics {
 			}
 			if (AIPlayBlack || AIPlayWhite) {
 				StatPart.won (this);
+				if (PlayerPrefs.GetInt ("neverask4rate") != 1) {
+					ui.ask4Rate.SetActive (true);
+				}
 				ui.goodJob.sound1.SetActive (true);
 				if (AIPlayBlack) {
 					Common.achievement ("com.renrivan.game.Chess.AiPlayBlack_" + difficulty + "_Won");

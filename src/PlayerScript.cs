@@ -19,6 +19,7 @@ public class PlayerScript : MonoBehaviour
 
 	public void showHideTimer ()
 	{
+		label.enabled = showTimer;
 	}
 	
 	// Use this for initialization

@@ -81,8 +81,10 @@ public class HomeTests
         Assert.Contains("[back] \"Quit?\" Yes No", host.Run("key escape"));
         Assert.DoesNotContain("[settingsOnePlayer]", host.Run("tap OnePlayer"));
         Assert.DoesNotContain("[back]", host.Run("tap No"));
+        Assert.False(Application.quitRequested);
         host.Run("key escape");
         Assert.Contains("Application.Quit", Play.Printed(() => host.Run("tap Yes")));
+        Assert.True(Application.quitRequested);
     }
 
     [Fact]
@@ -128,13 +130,15 @@ public class HomeTests
     [Fact]
     public void RateDialogOpensTheStore()
     {
-        var host = TwoPlayerGame();
-        // Nothing in src/ opens ask4Rate: the test shows it.
-        host.Find("Rules").GetComponent<ChessRules>().ui.ask4Rate.SetActive(true);
+        var host = Play.Start();
+        Assert.Contains("[ask4Rate] \"Rate this game?\" Rate Later", End(host, false, Won, "d8 h4", "goodJob"));
         string screen = null;
         var printed = Play.Printed(() => screen = host.Run("tap Rate"));
         Assert.Contains("Application.OpenURL https://play.google.com/store/apps/details?id=org.example.chess", printed);
         Assert.DoesNotContain("[ask4Rate]", screen);
+        host = Play.Start();
+        PlayerPrefs.SetInt("neverask4rate", 1);
+        Assert.DoesNotContain("[ask4Rate]", End(host, false, Won, "d8 h4", "goodJob"));
     }
 
     [Fact]
@@ -157,10 +161,12 @@ public class HomeTests
         Assert.DoesNotContain("[continuer]", Printer.Print());
     }
 
-    // A one-player game at Hard (rating 1800) loaded with those moves, ended by the last move.
-    static string Ending(bool white, string moves, string last, string dialog)
+    // Moves before black's winning Qh4.
+    const string Won = "f2f3 e7e5 g2g4";
+
+    // A one-player game at Hard (rating 1800) loaded with those moves, ended by the last move: the screen with that dialog.
+    static string End(Host host, bool white, string moves, string last, string dialog)
     {
-        var host = Play.Start();
         Rating(1199, 0);
         ChessRules.savedGame = new SavedGame
         {
@@ -172,13 +178,22 @@ public class HomeTests
         if (!white) host.Run("tap PlayAsNext");
         host.Run("tap Play");
         host.Run("drag " + last);
-        return Until(host, "[" + dialog + "]") + host.Run("tap Stats");
+        return Until(host, "[" + dialog + "]");
+    }
+
+    // That game's dialog, then the stats scene; a won game's rate dialog is put off first.
+    static string Ending(bool white, string moves, string last, string dialog)
+    {
+        var host = Play.Start();
+        var screen = End(host, white, moves, last, dialog);
+        if (dialog == "goodJob") host.Run("tap Later");
+        return screen + host.Run("tap Stats");
     }
 
     [Fact]
     public void RatingAfterWonDrawnAndLostGames()
     {
-        var won = Ending(false, "f2f3 e7e5 g2g4", "d8 h4", "goodJob");
+        var won = Ending(false, Won, "d8 h4", "goodJob");
         Assert.Contains("[goodJob] \"You win !\" \"+27 points\"", won);
         Assert.Contains("[stats] \"1226 points\"", won);
         // Sam Loyd's stalemate in ten.

@@ -114,6 +114,9 @@ public class SavedGameTests
         Assert.Equal(2, SavedGame.globalUid());
         Assert.True(new SavedGame(0).pvp);
         Assert.Equal(D4, Rows(new SavedGame(1)));
+        Assert.Contains("scene: home", host.Run("tap Home"));
+        Run(host, "tap OnePlayer", "tap LoadGame");
+        Until(host, "Entry 0");
         screen = Run(host, "tap Entry", "tap Load");
         Assert.Contains("scene: ingame", screen);
         Assert.Equal(D4, Board(screen, "board "));
@@ -146,8 +149,14 @@ public class SavedGameTests
         Assert.Contains("board Marble turned 0", host.Run("tap BoardNext"));
         Assert.Contains("(Elm pieces)", host.Run("tap PiecesNext"));
         Assert.Equal("Elm_B_Roi", rules.whiteKing.ui.spriteName);
-        Assert.Contains("ShowTimer[ ]", host.Run("tap ShowTimer"));
+        var screen = host.Run("tap ShowTimer");
+        Assert.Contains("ShowTimer[ ]", screen);
+        Assert.Contains("player1 \"Player\" Header", screen);
+        Assert.Contains("player2 \"Player\" Header", screen);
         Assert.False(rules.player1.showTimer || rules.player2.showTimer);
+        screen = host.Run("tap ShowTimer");
+        Assert.Matches("player1 \"Player\" \"0[45]:[0-9]{2}\" Header", screen);
+        Assert.Matches("player2 \"Player\" \"05:00\" Header", screen);
         Assert.Contains("Sound[ ]", host.Run("tap Sound"));
         Assert.Equal(0, AudioListener.volume);
         host.Run("tap Sound");

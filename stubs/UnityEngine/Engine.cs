@@ -102,6 +102,7 @@ namespace UnityEngine
             pendingLevel = null;
             building = false;
             Application.loadedLevelName = "";
+            Application.quitRequested = false;
         }
 
         // Runs Awake/OnEnable/OnDisable on the object and its children as their activity changed.
@@ -221,7 +222,9 @@ namespace UnityEngine
         public static string loadedLevelName { get; internal set; } = "";
 
         public static void OpenURL(string url) { Console.WriteLine("Application.OpenURL " + url); }
-        public static void Quit() { Console.WriteLine("Application.Quit"); }
+        // The app ends: the host stops reading commands after the one that asked.
+        public static bool quitRequested { get; internal set; }
+        public static void Quit() { Console.WriteLine("Application.Quit"); quitRequested = true; }
 
         // The load happens at the end of the current frame.
         public static void LoadLevel(string name) { Engine.pendingLevel = name; }
