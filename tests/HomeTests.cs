@@ -8,14 +8,6 @@ using Xunit;
 
 public class HomeTests
 {
-    // Runs "wait 0.5" until the screen shows that text, at most 5 s.
-    static string Until(Host host, string text)
-    {
-        string screen = "";
-        for (int i = 0; i < 10 && !screen.Contains(text); i++) screen = host.Run("wait 0.5");
-        return screen;
-    }
-
     // Stores that rating and games count in the prefs and clears eloManager's cache, so it loads them.
     static void Rating(int points, int games)
     {
@@ -47,7 +39,7 @@ public class HomeTests
         host.Run("tap DifficultyNext");
         Assert.Contains("\"Easy\" DifficultyNext PlayAsPrev \"Black\"", host.Run("tap PlayAsNext"));
         host.Run("tap Play");
-        var screen = Until(host, "Mark_LasPlayed");
+        var screen = Play.Until(host, "Mark_LasPlayed");
         Assert.Contains("scene: ingame", screen);
         Assert.Contains("board Wood turned 180", screen);
         Assert.Contains("Mark_LasPlayed", screen);
@@ -105,7 +97,7 @@ public class HomeTests
         Assert.Contains("[playServices] \"Connect\"", host.Run("tap PlayServices"));
         Assert.Equal("", Play.Printed(() => { host.Run("tap Achievements"); host.Run("tap Leaderboards"); }));
         host.Run("tap SignIn");
-        Assert.Contains("[playServices] \"Disconnect\"", Until(host, "Disconnect"));
+        Assert.Contains("[playServices] \"Disconnect\"", Play.Until(host, "Disconnect"));
         Assert.Equal("GameServices.Achievements.show\nGameServices.Leaderboards.showAll\n",
             Play.Printed(() => { host.Run("tap Achievements"); host.Run("tap Leaderboards"); }).Replace("\r", ""));
         Assert.DoesNotContain("[playServices]", host.Run("tap Close"));
@@ -178,7 +170,7 @@ public class HomeTests
         if (!white) host.Run("tap PlayAsNext");
         host.Run("tap Play");
         host.Run("drag " + last);
-        return Until(host, "[" + dialog + "]");
+        return Play.Until(host, "[" + dialog + "]");
     }
 
     // That game's dialog, then the stats scene; a won game's rate dialog is put off first.

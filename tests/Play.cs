@@ -24,4 +24,12 @@ public static class Play
         try { action(); } finally { Console.SetOut(old); }
         return text.ToString();
     }
+
+    // Runs "wait 0.5" until the screen shows that text, at most 5 s.
+    public static string Until(Host host, string text)
+    {
+        string screen = "";
+        for (int i = 0; i < 10 && !screen.Contains(text); i++) screen = host.Run("wait 0.5");
+        return screen;
+    }
 }

@@ -60,21 +60,13 @@ public class SavedGameTests
         return screen;
     }
 
-    // Runs "wait 0.5" until the screen shows that text, at most 5 s.
-    static string Until(Host host, string text)
-    {
-        string screen = "";
-        for (int i = 0; i < 10 && !screen.Contains(text); i++) screen = host.Run("wait 0.5");
-        return screen;
-    }
-
     // Played as black: the computer's first move is saved.
     [Fact]
     public void SaveButtonStoresTheGameWithItsMovesAndSides()
     {
         var host = Play.Start();
         Run(host, "tap OnePlayer", "tap PlayAsNext", "tap Play");
-        Assert.Contains(" Save ", Until(host, " Save "));
+        Assert.Contains(" Save ", Play.Until(host, " Save "));
         var screen = host.Run("tap Save");
         Assert.Contains("[SavedMessage] \"Game saved\"", screen);
         Assert.DoesNotContain(" Save ", screen);
@@ -99,12 +91,12 @@ public class SavedGameTests
         Game(D4, false, false, "d2d4").save();
         Run(host, "tap TwoPlayers", "tap LoadGame");
         var pvp = "Entry 0 index 1 " + Date + "RP....pr/.P....pn/BPN...pb/KP....pk/QP....pq/BP....pb/NP....pn/RP....pr";
-        var screen = Until(host, pvp);
+        var screen = Play.Until(host, pvp);
         Assert.Contains(pvp, screen);
         Assert.DoesNotContain("Entry 1", screen);
         Run(host, "key escape", "tap OnePlayer", "tap LoadGame");
         var black = "Entry 1 index 2 " + Date + "\"Child\" RNBKQBNR/PPPP.PPP/......../....P.../......../......../pppppppp/rnbkqbnr";
-        screen = Until(host, black);
+        screen = Play.Until(host, black);
         Assert.Contains(black, screen);
         Assert.Contains("Entry 0 index 0 " + Date + "\"Child\" " + E4, screen);
         Assert.DoesNotContain("Entry 2", screen);
@@ -116,7 +108,7 @@ public class SavedGameTests
         Assert.Equal(D4, Rows(new SavedGame(1)));
         Assert.Contains("scene: home", host.Run("tap Home"));
         Run(host, "tap OnePlayer", "tap LoadGame");
-        Until(host, "Entry 0");
+        Play.Until(host, "Entry 0");
         screen = Run(host, "tap Entry", "tap Load");
         Assert.Contains("scene: ingame", screen);
         Assert.Equal(D4, Board(screen, "board "));
@@ -171,7 +163,7 @@ public class SavedGameTests
     {
         var host = Play.Start();
         Run(host, "tap OnePlayer", "tap Play", "drag e2 e4");
-        Assert.Contains("Header_White_On", Until(host, "Header_White_On"));
+        Assert.Contains("Header_White_On", Play.Until(host, "Header_White_On"));
         Run(host, "tap Menu", "tap DifficultyNext");
         var screen = host.Run("tap Apply");
         Assert.Equal(Start, Board(screen, "board "));
