@@ -225,7 +225,7 @@ public class ChessRules : MonoBehaviour, Metrics {
 				&& (Application.platform == RuntimePlatform.Android
                     || Application.platform == RuntimePlatform.IPhonePlayer
                     || Application.platform==RuntimePlatform.WP8Player
-                    || (ChessRules.difficulty<3 && UnityEngine.Random.Range(0,ChessRules.difficulty+2)==0))) {
+                    || (ChessRules.difficulty<3 && rand.Next(ChessRules.difficulty+2)==0))) {
 				Debug.Log("initialized = " + initialized);
 				if (!initialized) {
 					var ta = (TextAsset)Resources.Load ("AI/book", typeof(TextAsset));
@@ -243,7 +243,8 @@ public class ChessRules : MonoBehaviour, Metrics {
 					// shared by every AIThread.
 					initialized = true;
 				}
-				var f = r.fingerPrint ();
+				FingerPrint f;
+				lock (r) f = r.fingerPrint ();
 				// Noise falls as difficulty rises. At difficulty 0 the exponent runs from 0 to
 				// -0.96, giving noise from 4 down to 1. At difficulty 3 it runs from 0 to -9.6, so
 				// noise is 0 for most draws and 4 only when the random value is 0.
@@ -261,10 +262,12 @@ public class ChessRules : MonoBehaviour, Metrics {
 				Thread.Sleep (5000);
 				List<Move> moves = new List<Move>();
 
-				for (int i = 0; i < r.li.Count; i++) {
-					var p = r.li [i];
-					if (p.color == Piece.Color.White == r.WhiteToPlay) {
-						p.allMoves(moves);
+				lock (r) {
+					for (int i = 0; i < r.li.Count; i++) {
+						var p = r.li [i];
+						if (p.color == Piece.Color.White == r.WhiteToPlay) {
+							p.allMoves(moves);
+						}
 					}
 				}
 
@@ -292,9 +295,8 @@ public class ChessRules : MonoBehaviour, Metrics {
 				if (r.promotionBox.activeSelf) {
 					r.onPromotion (Piece.Kind.Reine);
 				}
-			} else if (Application.platform == RuntimePlatform.Android 
-                || Application.platform == RuntimePlatform.IPhonePlayer
-                || Application.platform==RuntimePlatform.WP8Player) {
+			} else if (move != 0) {
+				// The engine's result is played on whichever platform it came from; zero is no move.
 				Debug.Log ("move = " + move);
 				int mask = 0xff;
 				// The plugin's result packs the source square in bits 0-7, the target square in
@@ -467,7 +469,8 @@ public class ChessRules : MonoBehaviour, Metrics {
 		}
 		player1.cancel ();
 		player2.cancel ();
-		cancelLastMove ();
+		// A search still running reads the board under the same lock, so it never sees it half undone.
+		lock (this) cancelLastMove ();
 		(WhiteToPlay?playerWhite:playerBlack).ToPlay ();
 		(WhiteToPlay?playerBlack:playerWhite).OtherToPlay ();
 		show_hide_highlight ();
@@ -602,7 +605,7 @@ public class ChessRules : MonoBehaviour, Metrics {
 			ui.selectorMode.pictures [1].picture = null;
 			// Clearing picture 1 removes a mode from the selector in games against the computer.
 			// If the current index pointed at it, the index moves to the next entry.
-			if (ui.selectorMode.pictures[ui.selectorMode.index] == null) {
+			if (ui.selectorMode.pictures[ui.selectorMode.index].picture == null) {
 				ui.selectorMode.index++;
 			}
 		}
@@ -1498,7 +1501,7 @@ public class ChessRules : MonoBehaviour, Metrics {
 		promoionBlack.SetActive (!WhiteToPlay);
 
 		if (!nosave) {
-			int num = history.Count;
+			int num = history.Count - 1;
 			Debug.Log ("PROMOTION clear num ="+num);
 			// The promotion slot for this move is cleared when the box opens, so a stale value
 			// from an earlier game cannot be replayed.
@@ -1526,7 +1529,7 @@ public class ChessRules : MonoBehaviour, Metrics {
 
 	public void onPromotion(Piece.Kind p) {
 		if (!nosave) {
-			int num = history.Count;
+			int num = history.Count - 1;
 			Debug.Log ("PROMOTION : num=" + num);
 			PlayerPrefs.SetInt ("last_game_"+num+"_promotion", (int)p);
 			PlayerPrefs.Save ();

@@ -119,6 +119,9 @@ public class LoadingScript : MonoBehaviour
             // RemoveAt uses the stored index, so indices must stay equal to list positions, which
             // the renumbering below keeps true.
             listReplay.RemoveAt(ReplayScript.exActif.index);
+            // The later slots moved down one, so an entry still to be built comes from one slot lower.
+            len--;
+            i--;
             exV = Vector3.zero;
             int index = 0;
             foreach (ReplayScript lgS in listReplay)
@@ -132,7 +135,7 @@ public class LoadingScript : MonoBehaviour
                     exV -= new Vector3(0, lgS.background.transform.localScale.y, 0);
                 }
             }
-            Destroy(ReplayScript.exActif);
+            Destroy(ReplayScript.exActif.gameObject);
             ReplayScript.exActif = null;
         }
         barre.SetActive(false);
@@ -162,6 +165,7 @@ public class LoadingScript : MonoBehaviour
     public void OnErase()
     {
         delgame.SetActive(true);
+        toActiveTouch = false;
         delCam.eventReceiverMask = delCamMasq;
         thisCamMasq = thisCam.eventReceiverMask;
         thisCam.eventReceiverMask = 0;

@@ -121,13 +121,13 @@ public class Piece : MonoBehaviour
 	public int position_caseX ()
 	{
 		// Adds 0.5 to round to the nearest column; y needs no offset because positions already sit
-		// half a square up.
-		return (int)((transform.localPosition - metrics.zero ()).x / metrics.dx () + 0.5f);
+		// half a square up. Flooring keeps a drop just off the board's edge off it.
+		return (int)System.Math.Floor ((transform.localPosition - metrics.zero ()).x / metrics.dx () + 0.5f);
 	}
 	
 	public int position_caseY ()
 	{
-		return (int)((transform.localPosition - metrics.zero ()).y / metrics.dy ());
+		return (int)System.Math.Floor ((transform.localPosition - metrics.zero ()).y / metrics.dy ());
 	}
 	
 	public void OnDrag (Vector2 delta)

@@ -32,7 +32,8 @@ public class ReplayScript : MonoBehaviour {
 		if (exActif == this) {
 			unselect();
 			exActif = null;
-			loadingScript.barre.SetActive(false);
+			if (loadingScript != null && loadingScript.barre != null)
+				loadingScript.barre.SetActive(false);
 			return;
 		}
 		if (exActif != null)

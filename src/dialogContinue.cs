@@ -35,13 +35,13 @@ public class dialogContinue : MonoBehaviour {
         foreach (Camera c in cameras)
         {
             UICamera uic = c.gameObject.GetComponent<UICamera>();
+            // One mask is saved for each camera of the array, so OnDisable pairs them by position
+            // even past a camera destroyed in between.
+            list.Add(uic != null ? (int)uic.eventReceiverMask : 0);
             if (uic != null)
             {
                 if (uic != mycam)
                 {
-                    // The old masks are saved in camera order; OnDisable restores them by walking
-                    // the same array in the same order.
-                    list.Add((int)uic.eventReceiverMask);
                     uic.eventReceiverMask = 0;
                 }
             }
@@ -55,14 +55,15 @@ public class dialogContinue : MonoBehaviour {
         int index = 0;
         foreach (Camera c in cameras)
         {
-            // Cameras destroyed since OnEnable are skipped here without using up a saved mask.
+            int mask = list[index++];
+            // Cameras destroyed since OnEnable are skipped, their saved mask with them.
             if (!c) continue;
             UICamera uic = c.gameObject.GetComponent<UICamera>();
             if (uic != null)
             {
                 if (uic != mycam)
                 {
-                    uic.eventReceiverMask = list[index++];
+                    uic.eventReceiverMask = mask;
                 }
             }
         }

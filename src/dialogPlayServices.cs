@@ -83,11 +83,11 @@ public class dialogPlayServices : MonoBehaviour {
         foreach (Camera c in cameras)
         {
             UICamera uic = c.gameObject.GetComponent<UICamera>();
+            list.Add(uic != null ? (int)uic.eventReceiverMask : 0);
             if (uic != null)
             {
                 if (uic != mycam)
                 {
-                    list.Add((int)uic.eventReceiverMask);
                     uic.eventReceiverMask = 0;
                 }
             }
@@ -110,13 +110,14 @@ public class dialogPlayServices : MonoBehaviour {
         int index = 0;
         foreach (Camera c in cameras)
         {
+            int mask = list[index++];
             if (!c) continue;
             UICamera uic = c.gameObject.GetComponent<UICamera>();
             if (uic != null)
             {
                 if (uic != mycam)
                 {
-                    uic.eventReceiverMask = list[index++];
+                    uic.eventReceiverMask = mask;
                 }
             }
         }

@@ -32,13 +32,13 @@ public class dialogQuit : MonoBehaviour {
         foreach (Camera c in cameras)
         {
             UICamera uic = c.gameObject.GetComponent<UICamera>();
+            // One mask is stored for each camera of the captured array, which OnDisable walks
+            // again.
+            list.Add(uic != null ? (int)uic.eventReceiverMask : 0);
             if (uic != null)
             {
                 if (uic != mycam)
                 {
-                    // The masks are stored in the order of the captured cameras array, which
-                    // OnDisable walks again.
-                    list.Add((int)uic.eventReceiverMask);
                     uic.eventReceiverMask = 0;
                 }
             }
@@ -51,15 +51,15 @@ public class dialogQuit : MonoBehaviour {
         int index = 0;
         foreach (Camera c in cameras)
         {
-            // Here a destroyed camera stops the whole restore, so the cameras after it keep a zero
-            // mask.
-            if (!c) return;
+            int mask = list[index++];
+            // A destroyed camera is passed over; the cameras after it still get their masks.
+            if (!c) continue;
             UICamera uic = c.gameObject.GetComponent<UICamera>();
             if (uic != null)
             {
                 if (uic != mycam)
                 {
-                    uic.eventReceiverMask = list[index++];
+                    uic.eventReceiverMask = mask;
                 }
             }
         }

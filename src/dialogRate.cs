@@ -19,13 +19,13 @@ public class dialogRate : MonoBehaviour {
 
         foreach (Camera cam in cameras) {
             UICamera obj = cam.gameObject.GetComponent<UICamera> ();
+            list.Add (obj != null ? (int)obj.eventReceiverMask : 0);
             if (obj == null) {
                 continue;
             }
             if (obj == mycam) {
                 continue;
             }
-            list.Add ((int)obj.eventReceiverMask);
             // A zero mask stops this camera delivering events until OnDisable restores it.
             obj.eventReceiverMask = 0;
         }
@@ -39,6 +39,7 @@ public class dialogRate : MonoBehaviour {
         int i = 0;
         foreach (Camera cam in cameras)
             {
+                int mask = list [i++];
                 if (!cam) {
                     continue;
                 }
@@ -50,9 +51,8 @@ public class dialogRate : MonoBehaviour {
                 if (obj == mycam) {
                     continue;
                 }
-                // Masks come back in the order OnEnable saved them, so these skip checks must
-                // match OnEnable's or indexes fall out of step.
-                obj.eventReceiverMask = list [i++];
+                // OnEnable saved one mask for each camera, so a skipped camera uses up its own.
+                obj.eventReceiverMask = mask;
             }
     }
 

@@ -9,6 +9,7 @@ public class dialogScript : MonoBehaviour {
 
     private List<int> list;
     public UICamera mycam;
+    Camera[] cameras;
 
     public UILabel titre;
     public UILabel valeurLbl;
@@ -19,14 +20,15 @@ public class dialogScript : MonoBehaviour {
     void OnEnable()
     {
         list = new List<int>();
-        foreach (Camera c in Camera.allCameras)
+        cameras = Camera.allCameras;
+        foreach (Camera c in cameras)
         {
             UICamera uic = c.gameObject.GetComponent<UICamera>();
+            list.Add(uic != null ? (int)uic.eventReceiverMask : 0);
             if (uic != null)
             {
                 if (uic != mycam)
                 {
-                    list.Add((int)uic.eventReceiverMask);
                     uic.eventReceiverMask = 0;
                 }
             }
@@ -39,17 +41,18 @@ public class dialogScript : MonoBehaviour {
     void OnDisable()
     {
         int index = 0;
-        // The restore lists the cameras again instead of keeping the array from OnEnable, so the
-        // masks only line up if the set of cameras is unchanged.
-        foreach (Camera c in Camera.allCameras)
+        // The restore walks the cameras kept by OnEnable, one saved mask each, so a camera
+        // enabled, disabled or destroyed meanwhile moves no mask to another.
+        foreach (Camera c in cameras)
         {
-            if (!c) return;
+            int mask = list[index++];
+            if (!c) continue;
             UICamera uic = c.gameObject.GetComponent<UICamera>();
             if (uic != null)
             {
                 if (uic != mycam)
                 {
-                    uic.eventReceiverMask = list[index++];
+                    uic.eventReceiverMask = mask;
                 }
             }
         }

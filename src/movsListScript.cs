@@ -197,6 +197,7 @@ public class movsListScript : MonoBehaviour, Metrics {
         li = new List<Piece>();
         prise = new List<Piece>();
         nupdate = 0;
+        selected = -1;
 
         int i = 0;
         UIWidget uiw_anchored = board;

@@ -139,13 +139,16 @@ public class HomeTests
         var prefs = Path.GetTempFileName();
         File.Delete(prefs);
         var old = Console.In;
-        Console.SetIn(new StringReader("tap TwoPlayers\ntap Play\ndrag e2 e4\ndrag e7 e5\nquit\n"));
+        // Ends with white's f-pawn taking g8 and promoting to a knight.
+        var moves = "e2 e4,e7 e5,h2 h4,g7 g5,h4 g5,f7 f6,g5 f6,a7 a6,f6 f7,e8 e7,f7 g8".Replace(",", "\ndrag ");
+        Console.SetIn(new StringReader("tap TwoPlayers\ntap Play\ndrag " + moves + "\ntap Knight\nquit\n"));
         try { Play.Printed(() => Program.Main(new[] { prefs })); } finally { Console.SetIn(old); }
 
         var host = new Host(prefs, 0.5f);
         Assert.Contains("[continuer] \"Continue the last game?\" Continue Dismiss", Printer.Print());
         var screen = host.Run("tap Continue");
-        Assert.Contains("5 ....p...\n4 ....P...", screen.Replace("\r", ""));
+        Assert.Contains("8 rnbq.bNr\n7 .pppk..p\n6 p.......\n5 ....p...\n4 ....P...", screen.Replace("\r", ""));
+        Assert.DoesNotContain("[promotion]", screen);
 
         host = new Host(prefs, 0.5f);
         Assert.DoesNotContain("[continuer]", host.Run("tap Dismiss"));

@@ -100,7 +100,9 @@ public class SavedGameTests
         Assert.Contains(black, screen);
         Assert.Contains("Entry 0 index 0 " + Date + "\"Child\" " + E4, screen);
         Assert.DoesNotContain("Entry 2", screen);
-        screen = Run(host, "tap Entry", "tap Delete", "tap Yes");
+        // Asked a second time, the dialog alone answers: the entry behind it stays selected.
+        Assert.Contains(" selected ", Run(host, "tap Entry", "tap Delete", "tap No", "tap Entry", "tap Entry", "tap Delete", "tap Entry"));
+        screen = host.Run("tap Yes");
         Assert.Contains("Entry 0 index 1 ", screen);
         Assert.DoesNotContain("Entry 1", screen);
         Assert.Equal(2, SavedGame.globalUid());
@@ -129,6 +131,9 @@ public class SavedGameTests
         screen = Run(host, "tap Close", "drag b8 c6");
         Assert.DoesNotContain("[replay]", screen);
         Assert.Contains("6 ..n.....", screen);
+        // Shown again after the last move was picked, it starts over at the first move.
+        Run(host, "drag f1 c4", "drag a7 a6", "drag c4 f7", "drag e8 f7", "tap Menu", "tap Replay", "tap Last", "tap Close", "drag d2 d3");
+        Assert.Equal(E4, Board(Run(host, "tap Menu", "tap Replay"), "replay board"));
     }
 
     [Fact]
