@@ -1,9 +1,3 @@
-using UnityEngine;
-using UnityEngine.Events;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
-using Image = UnityEngine.UI.Image;
-
 public enum Mode2Players
 {
     /// <summary>
