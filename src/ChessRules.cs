@@ -513,7 +513,7 @@ public class ChessRules : MonoBehaviour, Metrics {
 
 	public void OnChangeDamier(object newTexture) {
 		board.mainTexture = (Texture)newTexture;
-		supersizeme();
+		updateMetrics();
 	}
 
 	public void OnChangePieces(object newAtlas) {
@@ -967,7 +967,7 @@ public class ChessRules : MonoBehaviour, Metrics {
 		return boardScale_;
 	}
 
-	private void supersizeme () {
+	private void updateMetrics () {
 		// The size of one square is worked out from a 160-pixel square on the board texture. With
 		// a 1280-pixel texture and a local scale of 640, boardScale is 0.5 and dx is 80. The
 		// origin is placed 3.5 squares left and 4 squares below the board centre.
@@ -984,7 +984,7 @@ public class ChessRules : MonoBehaviour, Metrics {
 			for (int x = 0; x < 8; x++) {
 				for (int y = 0; y < 8; y++) {
 					var grille = highlight [x] [y].GetComponent<grille> ();
-					grille.fixme (this);
+					grille.place (this);
 				}
 			}
 		}
@@ -1025,7 +1025,7 @@ public class ChessRules : MonoBehaviour, Metrics {
 		// The setup is spread over frames: the camera viewport on frame 2, the board metrics and
 		// highlights on frame 3, then the saved game on frame 5, once pieces and highlights exist.
 		if (n == 3) {
-			supersizeme ();
+			updateMetrics ();
 			for (int i=0;i<li.Count;i++){
 				li[i].resetBitmap();
 			}
@@ -1042,7 +1042,7 @@ public class ChessRules : MonoBehaviour, Metrics {
 					grille.x = x;
 					grille.y = y;
 					go.transform.parent = colliders.transform;
-					grille.fixme (this);
+					grille.place (this);
 					go.transform.localRotation = Quaternion.Euler(Vector3.zero);
 					go.transform.localScale = Vector3.one * 160 * boardScale_;
 					cases.Add (go);

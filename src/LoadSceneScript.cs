@@ -9,13 +9,13 @@ using AndroidPlugin;
 public class LoadSceneScript : MonoBehaviour
 {
     bool loaded;
-    static string loadLevel__ = "home";
+    static string levelToLoad = "home";
 
     void Update()
     {
         if (loaded) return;
 
-        Application.LoadLevelAsync(loadLevel__);
+        Application.LoadLevelAsync(levelToLoad);
         loaded = true;
     }
 
@@ -24,7 +24,7 @@ public class LoadSceneScript : MonoBehaviour
     /// </summary>
     public static void LoadLevel(String i)
     {
-        loadLevel__ = i;
+        levelToLoad = i;
         Common.DisableCameras();
         Application.LoadLevel("Loading");
     }

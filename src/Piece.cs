@@ -135,9 +135,9 @@ public class Piece : MonoBehaviour
 		if (indrag == false)
 			return;
 		dragued = true;
-		var y = rules.mainCamera.GetComponent<Camera>().WorldToScreenPoint (transform.position);
-		y += new Vector3 (delta.x, delta.y, 0);
-		transform.position = rules.mainCamera.GetComponent<Camera>().ScreenToWorldPoint (y);
+		var screenPos = rules.mainCamera.GetComponent<Camera>().WorldToScreenPoint (transform.position);
+		screenPos += new Vector3 (delta.x, delta.y, 0);
+		transform.position = rules.mainCamera.GetComponent<Camera>().ScreenToWorldPoint (screenPos);
 		ui.depth = 100;
 	}
 

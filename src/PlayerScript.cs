@@ -74,15 +74,15 @@ public class PlayerScript : MonoBehaviour
 					rules.timeOver ();
 				}
 				int tint = (int)Mathf.Round(tPourAffichage);
-				if (tint != es) {
+				if (tint != shownSeconds) {
 					label.text = txtFormat.timerMinutes(tint);
-					es = tint;
+					shownSeconds = tint;
 				}
 			}
 		}
 	}
 	
-	int es;
+	int shownSeconds;
 	
 	public bool white;
 	

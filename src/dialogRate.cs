@@ -17,16 +17,16 @@ public class dialogRate : MonoBehaviour {
         cameras = Camera.allCameras;
 
         foreach (Camera cam in cameras) {
-            UICamera obj = cam.gameObject.GetComponent<UICamera> ();
-            list.Add (obj != null ? (int)obj.eventReceiverMask : 0);
-            if (obj == null) {
+            UICamera uic = cam.gameObject.GetComponent<UICamera> ();
+            list.Add (uic != null ? (int)uic.eventReceiverMask : 0);
+            if (uic == null) {
                 continue;
             }
-            if (obj == mycam) {
+            if (uic == mycam) {
                 continue;
             }
             // A zero mask stops this camera delivering events until OnDisable restores it.
-            obj.eventReceiverMask = 0;
+            uic.eventReceiverMask = 0;
         }
     }
 
@@ -42,16 +42,16 @@ public class dialogRate : MonoBehaviour {
                 if (!cam) {
                     continue;
                 }
-                UICamera obj = cam.gameObject.GetComponent<UICamera>();
-                if(obj == null)
+                UICamera uic = cam.gameObject.GetComponent<UICamera>();
+                if(uic == null)
                 {
                     continue;
                 }
-                if (obj == mycam) {
+                if (uic == mycam) {
                     continue;
                 }
                 // OnEnable saved one mask for each camera, so a skipped camera uses up its own.
-                obj.eventReceiverMask = mask;
+                uic.eventReceiverMask = mask;
             }
     }
 

@@ -15,7 +15,7 @@ public class grille : MonoBehaviour {
 	
 	}
 
-    public void fixme(ChessRules metrics)
+    public void place(ChessRules metrics)
     {
         // The y offset of half a cell moves the marker half a square up from the row origin.
         transform.localPosition = metrics.zero() + metrics.dx() * Vector3.right * x + metrics.dy() * Vector3.up * (y + 0.5f);

@@ -229,9 +229,9 @@ public class movsListScript : MonoBehaviour, Metrics {
 
             movesList.Add(mps);
 
-            for(int it22 = 1; it22 <= 2; it22 ++)
+            for(int lbl = 1; lbl <= 2; lbl ++)
             {
-                TextScale ts = (it22 == 1 ? mps.lbl1 : mps.lbl2).GetComponent<TextScale>();
+                TextScale ts = (lbl == 1 ? mps.lbl1 : mps.lbl2).GetComponent<TextScale>();
                 ts.camera = camera.GetComponent<Camera>();
             }
             UIAnchor a = go.GetComponent<UIAnchor>();
@@ -295,12 +295,12 @@ public class movsListScript : MonoBehaviour, Metrics {
                     // The rook moves from file 7 to 5 for the short castle and from 0 to 3 for the
                     // long one, on the king's starting rank.
                     int colrook = m.petitRoque ? 7 : 0;
-                    int colroi = m.petitRoque ? 5 : 3;
+                    int colrookCastled = m.petitRoque ? 5 : 3;
                     for (int k = 0; k < li.Count; k++)
                     {
                         if (colrook == li[k].caseX && m.fromY == li[k].caseY)
                         {
-                            li[k].caseX = colroi;
+                            li[k].caseX = colrookCastled;
                         }
                     }
                 }
@@ -337,10 +337,10 @@ public class movsListScript : MonoBehaviour, Metrics {
                 if (m.petitRoque || m.grandRoque)
                 {
                     int colrook = m.petitRoque ? 7 : 0;
-                    int colroi = m.petitRoque ? 5 : 3;
+                    int colrookCastled = m.petitRoque ? 5 : 3;
                     for (int k = 0; k < li.Count; k++)
                     {
-                        if (colroi == li[k].caseX && m.fromY == li[k].caseY)
+                        if (colrookCastled == li[k].caseX && m.fromY == li[k].caseY)
                         {
                             li[k].caseX = colrook;
                         }
