@@ -560,11 +560,8 @@ public class ChessRules : MonoBehaviour, Metrics {
 	}
 
     public void OnChangeMode (object newMode) {
-        string snewMode = (string)newMode;
-        int vnewMode = int.Parse (snewMode);
-        Mode2Players nnewMode = (Mode2Players)vnewMode;
-        mode2players = nnewMode;
-        if (nnewMode== Mode2Players.AutoRotation) {
+        mode2players = (Mode2Players)int.Parse ((string)newMode);
+        if (mode2players == Mode2Players.AutoRotation) {
             if (!AIPlayBlack && !AIPlayWhite) {
                 baseRotation = 0;
                 addonRotationBase = 180;

@@ -647,7 +647,6 @@ public class Piece : MonoBehaviour
 		
 		var t = metrics.zero () + metrics.dx () * Vector3.right * caseX + metrics.dy () * Vector3.up * (caseY + 0.5f);
 		var d = t - transform.localPosition;
-		var sl = d.sqrMagnitude;
-		return sl > 3f;
+		return d.sqrMagnitude > 3f;
 	}
 }

@@ -449,7 +449,7 @@ public class movsListScript : MonoBehaviour, Metrics {
             {
                 if (uic != camera)
                 {
-                    list.Add((int)uic.eventReceiverMask);
+                    list.Add(uic.eventReceiverMask);
                     uic.eventReceiverMask = 0;
                 }
             }
